@@ -34,11 +34,10 @@ namespace HRServer.Controllers
         #region Load Horse Information from Website
 
         [HttpGet("/api/getHorse/{id}")]
-        public IActionResult GetHorse(int id)
+        public IActionResult GetHorse(ulong id)
         {
-            // The route value binds as int and is cast to ulong, so a negative id turns into a
-            // very large id; an id above int's range does not bind to this action.
-            Horse? horse = HorseFactory.GetHorse((ulong)id);
+            // The route value binds as ulong like the other actions, so a negative id is refused.
+            Horse? horse = HorseFactory.GetHorse(id);
             // An unknown id returns an empty Horse rather than a not-found status.
             horse ??= new Horse();
             return Ok(horse);

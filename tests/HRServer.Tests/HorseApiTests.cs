@@ -127,8 +127,9 @@ namespace HRServer.Tests
         [Fact]
         public async Task GetHorse_ReturnsStoredHorse()
         {
-            await Post("/api/updateHorse/106/BasicData", new { name = "Big" });
-            Assert.Equal("Big", (await Get("/api/getHorse/106")).GetProperty("name").GetString());
+            await Post("/api/updateHorse/3000000000/BasicData", new { name = "Big" });
+            Assert.Equal("Big", (await Get("/api/getHorse/3000000000")).GetProperty("name").GetString());
+            Assert.Equal(HttpStatusCode.BadRequest, (await _client.GetAsync("/api/getHorse/-5")).StatusCode);
         }
 
         [Fact]
