@@ -251,9 +251,10 @@ namespace HRServer.Controllers
             // Calculate adjusted range for competition rating
             websiteHorseAchievements.MaxCompetitionResult = Math.Max(websiteHorseAchievements.MaxCompetitionResult, horse.Achievements.MaxCompetitionResult);
 
-            // An incoming -1 is left as it is and replaces the stored minimum at line 240; only a
-            // set value is merged with the stored one. A stored -1 would win this Min.
-            if (websiteHorseAchievements.MinCompetitionResult != -1)
+            // -1 marks an unset minimum: an incoming -1 is left as it is and replaces the stored
+            // minimum below, and a stored -1 gives way to the incoming value; only two set values
+            // are merged.
+            if (websiteHorseAchievements.MinCompetitionResult != -1 && horse.Achievements.MinCompetitionResult != -1)
             {
                 websiteHorseAchievements.MinCompetitionResult = Math.Min(websiteHorseAchievements.MinCompetitionResult, horse.Achievements.MinCompetitionResult);
             }

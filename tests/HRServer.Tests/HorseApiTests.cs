@@ -119,9 +119,11 @@ namespace HRServer.Tests
         [Fact]
         public async Task Achievements_CompetitionRangeMergesWithStored()
         {
-            await Post("/api/updateHorse/105/Achievements", new { MaxCompetitionResult = 5, MinCompetitionResult = 3 });
-            JsonElement a = (await Post("/api/updateHorse/105/Achievements", new { MaxCompetitionResult = 4, MinCompetitionResult = -1 })).GetProperty("achievements");
-            Assert.Equal((-1.0, 5.0), (a.GetProperty("MinCompetitionResult").GetDouble(), a.GetProperty("MaxCompetitionResult").GetDouble()));
+            await Post("/api/updateHorse/105/Achievements", new { MaxCompetitionResult = -1, MinCompetitionResult = -1 });
+            JsonElement a = (await Post("/api/updateHorse/105/Achievements", new { MaxCompetitionResult = 5, MinCompetitionResult = 3 })).GetProperty("achievements");
+            Assert.Equal((3.0, 5.0), (a.GetProperty("MinCompetitionResult").GetDouble(), a.GetProperty("MaxCompetitionResult").GetDouble()));
+            a = (await Post("/api/updateHorse/105/Achievements", new { MaxCompetitionResult = 4, MinCompetitionResult = 2 })).GetProperty("achievements");
+            Assert.Equal((2.0, 5.0), (a.GetProperty("MinCompetitionResult").GetDouble(), a.GetProperty("MaxCompetitionResult").GetDouble()));
         }
 
         [Fact]
