@@ -13,13 +13,15 @@ namespace HRServer.Tests
     /// </summary>
     public class ServiceFixture : IDisposable
     {
+        public static string DataFile(string extension) => Path.Combine(AppContext.BaseDirectory, HorseFactory.HorseDataPath + extension);
+
         public WebApplicationFactory<Program> Factory { get; }
         public HttpClient Client { get; }
 
         public ServiceFixture()
         {
-            File.Delete(Path.Combine(AppContext.BaseDirectory, "horses.json"));
-            File.Delete(Path.Combine(AppContext.BaseDirectory, "horses.csv"));
+            File.Delete(DataFile(".json"));
+            File.Delete(DataFile(".csv"));
             Factory = new WebApplicationFactory<Program>();
             Client = Factory.CreateClient();
         }
@@ -50,6 +52,11 @@ namespace HRServer.Tests
         private async Task<JsonElement> Get(string path)
         {
             return await _client.GetFromJsonAsync<JsonElement>(path);
+        }
+
+        private static (double Min, double Max) Range(JsonElement achievements, string kind)
+        {
+            return (achievements.GetProperty("Min" + kind + "Result").GetDouble(), achievements.GetProperty("Max" + kind + "Result").GetDouble());
         }
 
         [Fact]
@@ -108,9 +115,9 @@ namespace HRServer.Tests
             JsonElement a = (await Post("/api/updateHorse/104/Achievements", new { ShowResults = new[] { 5.0 }, MaxShowResult = 5, MinShowResult = 3 })).GetProperty("achievements");
             Assert.Equal(3, a.GetProperty("MinShowResult").GetDouble());
             a = (await Post("/api/updateHorse/104/Achievements", new { ShowResults = new[] { 4.0 }, MaxShowResult = 4, MinShowResult = -1 })).GetProperty("achievements");
-            Assert.Equal((3.0, 5.0), (a.GetProperty("MinShowResult").GetDouble(), a.GetProperty("MaxShowResult").GetDouble()));
+            Assert.Equal((3.0, 5.0), Range(a, "Show"));
             a = (await Post("/api/updateHorse/104/Achievements", new { ShowResults = new[] { 4.5 }, MaxShowResult = 4.5, MinShowResult = 2 })).GetProperty("achievements");
-            Assert.Equal((2.0, 5.0), (a.GetProperty("MinShowResult").GetDouble(), a.GetProperty("MaxShowResult").GetDouble()));
+            Assert.Equal((2.0, 5.0), Range(a, "Show"));
             a = (await Post("/api/updateHorse/104/Achievements", new { ShowResults = new[] { 20.0 }, MaxShowResult = 20, MinShowResult = 19 })).GetProperty("achievements");
             Assert.Equal(20 - 6.928, a.GetProperty("MinShowResult").GetDouble(), 9);
             Assert.Equal(20, a.GetProperty("MaxShowResult").GetDouble());
@@ -121,9 +128,9 @@ namespace HRServer.Tests
         {
             await Post("/api/updateHorse/105/Achievements", new { MaxCompetitionResult = -1, MinCompetitionResult = -1 });
             JsonElement a = (await Post("/api/updateHorse/105/Achievements", new { MaxCompetitionResult = 5, MinCompetitionResult = 3 })).GetProperty("achievements");
-            Assert.Equal((3.0, 5.0), (a.GetProperty("MinCompetitionResult").GetDouble(), a.GetProperty("MaxCompetitionResult").GetDouble()));
+            Assert.Equal((3.0, 5.0), Range(a, "Competition"));
             a = (await Post("/api/updateHorse/105/Achievements", new { MaxCompetitionResult = 4, MinCompetitionResult = 2 })).GetProperty("achievements");
-            Assert.Equal((2.0, 5.0), (a.GetProperty("MinCompetitionResult").GetDouble(), a.GetProperty("MaxCompetitionResult").GetDouble()));
+            Assert.Equal((2.0, 5.0), Range(a, "Competition"));
         }
 
         [Fact]
@@ -164,7 +171,7 @@ namespace HRServer.Tests
             await Post("/api/updateHorse/108/BasicData", new { name = "Gone" });
             Assert.Equal(HttpStatusCode.OK, (await _client.DeleteAsync("/api/deleteHorse/108")).StatusCode);
             Assert.Null(HorseFactory.GetHorse(108));
-            Assert.DoesNotContain("\"108\"", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "horses.json")));
+            Assert.DoesNotContain("\"108\"", File.ReadAllText(ServiceFixture.DataFile(".json")));
             Assert.Equal(HttpStatusCode.OK, (await _client.DeleteAsync("/api/deleteHorse/108")).StatusCode);
         }
 
@@ -172,7 +179,7 @@ namespace HRServer.Tests
         public async Task Restart_ReadsBackSavedHorsesAndCsvHasHeaderAndOneRowAHorse()
         {
             await Post("/api/updateHorse/109/BasicData", new { name = "Kept", notes = "a, \"b\"" });
-            string[] csv = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "horses.csv"));
+            string[] csv = File.ReadAllLines(ServiceFixture.DataFile(".csv"));
             Assert.StartsWith("Id,HorseName,Age,", csv[0]);
             Assert.Equal(HorseFactory.GetAllHorses().Count + 1, csv.Length);
             Assert.Contains(csv, row => row.StartsWith("109,Kept,,,,\"a, \"\"b\"\"\",,,"));
