@@ -26,10 +26,13 @@ namespace HRServer.Models
         private HorseSummary _summary = new HorseSummary();
         private HorseTraining _training = new HorseTraining();
         private HorseGenetics _genetics = new HorseGenetics();
-        private HorseAchievements _achievements = new HorseAchievements();
+        // A new horse's minimums start as the unset marker -1, so its first results set them
+        private HorseAchievements _achievements = new HorseAchievements { MinShowResult = -1, MinCompetitionResult = -1 };
         private HorseHealth _health = new HorseHealth();
 
-        // LoadState instance
+        // LoadState instance; written after the sections, so reading a saved horse restores the
+        // saved flags over those the section setters mark
+        [JsonPropertyOrder(1)]
         public DataLoadState LoadState { get; set; } = new DataLoadState();
 
         /// <summary>

@@ -7,8 +7,8 @@ using System.Collections.Generic;
 namespace HRServer.Models
 {
     /// <summary>
-    /// Process-wide store keyed by horse Id; the dictionary is not guarded by any lock, so
-    /// concurrent requests share it as-is.
+    /// Process-wide store keyed by horse Id; concurrent requests reach the dictionary and the
+    /// data files one at a time through HorseLock.
     /// </summary>
     public static class HorseFactory
     {
@@ -16,12 +16,17 @@ namespace HRServer.Models
         public static string HorseDataPath = "horses";
         // In-memory data store
         private static Dictionary<ulong, Horse> Horses = new Dictionary<ulong, Horse>();
+        // Guards Horses and the data files against concurrent requests
+        private static readonly object HorseLock = new object();
 
         // Get a horse by ID
         public static Horse? GetHorse(ulong id)
         {
             // Returns null for an unknown id instead of throwing.
-            return Horses.TryGetValue(id, out var horse) ? horse : null;
+            lock (HorseLock)
+            {
+                return Horses.TryGetValue(id, out var horse) ? horse : null;
+            }
         }
 
         // Add or update a horse
@@ -34,14 +39,20 @@ namespace HRServer.Models
             }
 
             // Add or update the horse in the dictionary
-            Horses[horse.Id.Value] = horse;
+            lock (HorseLock)
+            {
+                Horses[horse.Id.Value] = horse;
+            }
         }
 
         // Delete a horse
         public static void DeleteHorse(ulong id)
         {
             // Removing an unknown id does nothing.
-            Horses.Remove(id);
+            lock (HorseLock)
+            {
+                Horses.Remove(id);
+            }
         }
 
         // Get all horses
@@ -54,17 +65,20 @@ namespace HRServer.Models
         // Save horses to both JSON and CSV
         public static void SaveHorsesToFile()
         {
-            // Save to JSON
-            var options = new JsonSerializerOptions { WriteIndented = true };
-            // Keys are written as JSON property-name strings, which LoadHorsesFromFile reads back
-            // as ulong keys.
-            var json = JsonSerializer.Serialize(Horses, options);
-            // Overwrites the whole file; with the relative path it lands in the base directory set
-            // at startup.
-            File.WriteAllText(HorseDataPath + ".json", json);
+            lock (HorseLock)
+            {
+                // Save to JSON
+                var options = new JsonSerializerOptions { WriteIndented = true };
+                // Keys are written as JSON property-name strings, which LoadHorsesFromFile reads back
+                // as ulong keys.
+                var json = JsonSerializer.Serialize(Horses, options);
+                // Overwrites the whole file; with the relative path it lands in the base directory set
+                // at startup.
+                File.WriteAllText(HorseDataPath + ".json", json);
 
-            // Save to CSV
-            SaveToCsv();
+                // Save to CSV
+                SaveToCsv();
+            }
         }
 
         // Save to CSV with additional properties flattened into columns
@@ -182,9 +196,12 @@ namespace HRServer.Models
                 return;
             }
 
-            var json = File.ReadAllText(HorseDataPath + ".json");
-            // Replaces the whole store; a file holding JSON null would leave Horses null.
-            Horses = JsonSerializer.Deserialize<Dictionary<ulong, Horse>>(json);
+            lock (HorseLock)
+            {
+                var json = File.ReadAllText(HorseDataPath + ".json");
+                // Replaces the whole store; a file holding JSON null would leave Horses null.
+                Horses = JsonSerializer.Deserialize<Dictionary<ulong, Horse>>(json);
+            }
         }
     }
 }

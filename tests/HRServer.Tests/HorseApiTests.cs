@@ -126,7 +126,7 @@ namespace HRServer.Tests
         [Fact]
         public async Task Achievements_CompetitionRangeMergesWithStored()
         {
-            await Post("/api/updateHorse/105/Achievements", new { MaxCompetitionResult = -1, MinCompetitionResult = -1 });
+            // A new horse: its stored minimum is unset and must not win the Min.
             JsonElement a = (await Post("/api/updateHorse/105/Achievements", new { MaxCompetitionResult = 5, MinCompetitionResult = 3 })).GetProperty("achievements");
             Assert.Equal((3.0, 5.0), Range(a, "Competition"));
             a = (await Post("/api/updateHorse/105/Achievements", new { MaxCompetitionResult = 4, MinCompetitionResult = 2 })).GetProperty("achievements");
@@ -184,11 +184,17 @@ namespace HRServer.Tests
             Assert.Equal(HorseFactory.GetAllHorses().Count + 1, csv.Length);
             Assert.Contains(csv, row => row.StartsWith("109,Kept,,,,\"a, \"\"b\"\"\",,,"));
 
+            // Concurrent saves: every request answers and the file holds every horse.
+            HttpResponseMessage[] responses = await Task.WhenAll(Enumerable.Range(200, 40).Select(i => _client.PostAsJsonAsync($"/api/updateHorse/{i}/BasicData", new { name = "C" })));
+            Assert.All(responses, r => Assert.Equal(HttpStatusCode.OK, r.StatusCode));
+            Assert.Equal(HorseFactory.GetAllHorses().Count, JsonDocument.Parse(File.ReadAllText(ServiceFixture.DataFile(".json"))).RootElement.EnumerateObject().Count());
+
             // Dropped from memory only: a restart must bring it back from horses.json.
             HorseFactory.DeleteHorse(109);
             using WebApplicationFactory<Program> restarted = new WebApplicationFactory<Program>();
             JsonElement horse = await restarted.CreateClient().GetFromJsonAsync<JsonElement>("/api/getHorse/109");
             Assert.Equal("a, \"b\"", horse.GetProperty("notes").GetString());
+            Assert.False(horse.GetProperty("loadState").GetProperty("summaryLoaded").GetBoolean());
         }
 
         [Fact]
