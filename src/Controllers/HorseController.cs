@@ -125,7 +125,7 @@ namespace HRServer.Controllers
                 horse = new Horse { Id = id };
                 HorseFactory.AddOrUpdateHorse(horse);
             }
-            horse!.Training = websiteHorseTraining;
+            horse.Training = websiteHorseTraining;
 
             HorseFactory.SaveHorsesToFile();
             return Ok(horse);
@@ -140,7 +140,7 @@ namespace HRServer.Controllers
                 horse = new Horse { Id = id };
                 HorseFactory.AddOrUpdateHorse(horse);
             }
-            horse!.Health = websiteHorseHealth;
+            horse.Health = websiteHorseHealth;
 
             HorseFactory.SaveHorsesToFile();
             return Ok(horse);
